@@ -571,9 +571,7 @@ namespace DotNetProcessing.Environment
             SetJavaSyntax();
 
             this.uiOpenFileDialog.InitialDirectory = apppath+"examples";
-            // This path is relative to the working directory, while the open dialog starts from
-            // the startup folder; the two differ when the program is launched from elsewhere.
-            thisOne = new DirectoryInfo("examples");
+            thisOne = new DirectoryInfo(apppath+"examples");
             RecursiveDump(thisOne, this.uiExamplesMenuItem);
 
             
@@ -882,6 +880,7 @@ namespace DotNetProcessing.Environment
             }
 
             this.uiInputText.Text = "";
+            this.fileName = "";
             this.fileChanged = false;
         }
 
