@@ -47,8 +47,10 @@ namespace DotNetProcessing.Tests
             Type type = Assembly.LoadFrom(Export(2, "ExportedControl") + ".dll").GetType("ExportedControl");
             using (Form form = new Form())
             {
-                form.Controls.Add((UserControl)Activator.CreateInstance(type));
-                Assert.Equal(new System.Drawing.Size(100, 100), form.Controls[0].Size);
+                UserControl sketch = (UserControl)Activator.CreateInstance(type);
+                form.Controls.Add(sketch);
+                form.Show();
+                Assert.Equal(new System.Drawing.Size(70, 30), sketch.Size);
             }
         }
     }
