@@ -43,6 +43,7 @@ namespace DotNetProcessing.Common
             form.Controls.Add(sketch);
             form.ShowDialog();
             form.Dispose();
+            // Lets the closed window go at once when the sketch runs in an AppDomain of its own.
             Application.DoEvents();
         }
 
