@@ -457,8 +457,14 @@ namespace DotNetProcessing.Environment
 
             //Create a new AppDomain for this application.
             AppDomain domain = AppDomain.CreateDomain("MyNewApplicationDomain");
-            domain.ExecuteAssembly(apppath+"DotNetProcessing.Canvas.exe");
-            AppDomain.Unload(domain);
+            try
+            {
+                domain.ExecuteAssembly(apppath+"DotNetProcessing.Canvas.exe");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
         }
 
         #endregion
@@ -519,12 +525,12 @@ namespace DotNetProcessing.Environment
 
             if (nameExport == "") return;
 
-            if (this.uiFolderBrowserDialog.ShowDialog() != DialogResult.OK) return;
+            if (this.uiFolderBrowserDialog.ShowDialog() != DialogResult.OK) { nameExport = ""; return; }
 
             // The build runs before any existing folder is deleted, so a failed build leaves the
             // destination untouched. It also runs while nameExport is set, because Build passes
             // nameExport to the parser.
-            if (!this.Build()) return;
+            if (!this.Build()) { nameExport = ""; return; }
 
             folder = this.uiFolderBrowserDialog.SelectedPath + Path.DirectorySeparatorChar + nameExport;
             if (Directory.Exists(folder))
@@ -534,11 +540,15 @@ namespace DotNetProcessing.Environment
                 if (System.Windows.Forms.MessageBox.Show(this, "Directory already exists:\r\n" + folder + "\r\n\r\nOverwrite?", "", MessageBoxButtons.YesNo) == DialogResult.Yes)
                     Directory.Delete(folder, true);
                 else
+                {
+                    nameExport = "";
                     return;
+                }
             }
 
             p.Export(tipo, folder, nameExport);
-            // nameExport is cleared so later plain builds pass an empty name to the parser again.
+            // nameExport is cleared, here and on each return above, so later plain builds pass an
+            // empty name to the parser again.
             nameExport = "";
             MessageBox.Show("Done!");
         }
@@ -586,7 +596,8 @@ namespace DotNetProcessing.Environment
                 dr = System.Windows.Forms.MessageBox.Show(this, "Save changes ?", "caption", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
                 if (dr == DialogResult.Yes)
                     uiSaveMenuItem_Click(this, null);
-                else if (dr == DialogResult.Cancel)
+                // A Save As that is cancelled leaves fileChanged set, and counts as Cancel.
+                if (dr == DialogResult.Cancel || dr == DialogResult.Yes && fileChanged)
                     return;
             }
 
@@ -875,7 +886,8 @@ namespace DotNetProcessing.Environment
                 dr = System.Windows.Forms.MessageBox.Show(this, "Save changes ?", "caption", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
                 if (dr == DialogResult.Yes)
                     uiSaveMenuItem_Click(this, null);
-                else if (dr == DialogResult.Cancel)
+                // A Save As that is cancelled leaves fileChanged set, and counts as Cancel.
+                if (dr == DialogResult.Cancel || dr == DialogResult.Yes && fileChanged)
                     return;
             }
 
@@ -893,7 +905,8 @@ namespace DotNetProcessing.Environment
                 dr = System.Windows.Forms.MessageBox.Show(this, "Save changes ?", "caption", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
                 if (dr == DialogResult.Yes)
                     uiSaveMenuItem_Click(this, null);
-                else if (dr == DialogResult.Cancel)
+                // A Save As that is cancelled leaves fileChanged set, and counts as Cancel.
+                if (dr == DialogResult.Cancel || dr == DialogResult.Yes && fileChanged)
                     return;
             }
 
@@ -952,7 +965,8 @@ namespace DotNetProcessing.Environment
         }
 
         /// <summary>
-        /// Setting Cancel keeps the form open. Choosing No closes it without saving.
+        /// Setting Cancel keeps the form open, as does Yes when its Save As is cancelled. Choosing No
+        /// closes it without saving.
         /// </summary>
         private void MainForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
@@ -963,7 +977,8 @@ namespace DotNetProcessing.Environment
                 dr = System.Windows.Forms.MessageBox.Show(this, "Save changes ?", "caption", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
                 if (dr == DialogResult.Yes)
                     uiSaveMenuItem_Click(this, null);
-                else if (dr == DialogResult.Cancel)
+                // A Save As that is cancelled leaves fileChanged set, and counts as Cancel.
+                if (dr == DialogResult.Cancel || dr == DialogResult.Yes && fileChanged)
                     e.Cancel = true;
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -135,6 +136,45 @@ namespace DotNetProcessing.Tests
                 }
                 Assert.Equal(File.ReadAllText(AppPath + "examples/all/Lines.cs.pde"), Find<TextBox>(form, "uiInputText").Text);
             });
+        }
+
+        /// <summary>
+        /// Gives the modal dialogs that show next these answers, one each, in order.
+        /// </summary>
+        static void Answer(params DialogResult[] answers)
+        {
+            Queue<DialogResult> left = new Queue<DialogResult>(answers);
+            Timer timer = new Timer { Interval = 300 };
+            timer.Tick += (sender, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (dialog == null) return;
+                dialog.DialogResult = left.Dequeue();
+                if (left.Count == 0) timer.Dispose();
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void SaveAfterNewAsksForANameAndACancelledSaveAsKeepsTheSketch()
+        {
+            string opened = AppPath + "examples/all/Lines.cs.pde";
+            string text = File.ReadAllText(opened);
+            using (MainForm form = Open())
+            {
+                form.Menu.MenuItems[0].MenuItems[5].MenuItems[0].MenuItems[3].PerformClick();
+                form.Menu.MenuItems[0].MenuItems[0].PerformClick();
+                Find<TextBox>(form, "uiInputText").Text = "void setup() { }";
+
+                Answer(DialogResult.Cancel);
+                form.Menu.MenuItems[0].MenuItems[2].PerformClick();
+                Assert.Equal(text, File.ReadAllText(opened));
+
+                Answer(DialogResult.Yes, DialogResult.Cancel);
+                form.Close();
+                Assert.True(form.Visible);
+                Assert.Equal("void setup() { }", Find<TextBox>(form, "uiInputText").Text);
+            }
         }
 
         [Fact]
