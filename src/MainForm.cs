@@ -824,15 +824,15 @@ namespace DotNetProcessing.Environment
  
  
         /// <summary>
-        /// Parses every sketch under examples/all with the syntax selected right now. Every file
-        /// name goes to all.txt and each one that fails to parse goes to notworking.txt; both files
-        /// are created in the working directory.
+        /// Parses every sketch under the program's examples/all with the syntax selected right now.
+        /// Every file name goes to all.txt and each one that fails to parse goes to notworking.txt;
+        /// both files are created in the working directory.
         /// </summary>
         private void CheckExamples()
         {
             sw1 = new StreamWriter("notworking.txt");
             sw2 = new StreamWriter("all.txt");
-            thisOne = new DirectoryInfo("examples" + Path.DirectorySeparatorChar + "all");
+            thisOne = new DirectoryInfo(apppath + "examples" + Path.DirectorySeparatorChar + "all");
             RecursiveDump2(thisOne);
             sw1.Close();
             sw2.Close();
@@ -863,6 +863,7 @@ namespace DotNetProcessing.Environment
                 // synchronous loop.
                 Application.DoEvents();
                 p = new Parsing.Parser(s, syntax[this.uiSyntaxComboBox.SelectedIndex], "");
+                p.apppath = apppath;
                 sw2.WriteLine(theFile.Name);
                 try
                 {

@@ -181,16 +181,22 @@ namespace DotNetProcessing.Tests
         public void F6ListsEveryExampleAndTheOnesThatFail()
         {
             string folder = Path.Combine(Path.GetTempPath(), "dnp-check");
+            string working = Path.Combine(folder, "working");
+            Directory.CreateDirectory(working);
             Directory.CreateDirectory(Path.Combine(folder, "examples/all/sub"));
             File.WriteAllText(Path.Combine(folder, "examples/all/sub/Good.pde"), "boolean on;\r\nvoid setup() { size(10, 10); }");
             File.WriteAllText(Path.Combine(folder, "examples/all/Bad.pde"), "void setup() { size(10, 10) }");
             File.Copy(AppPath + "DotNetProcessing.Common.dll", Path.Combine(folder, "DotNetProcessing.Common.dll"), true);
 
-            InFolder(folder, form =>
-                typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<TextBox>(form, "uiInputText"), new object[] { new KeyEventArgs(Keys.F6) }));
+            InFolder(working, form =>
+            {
+                // The program's folder is folder, the working folder another.
+                typeof(MainForm).GetField("apppath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, folder + Path.DirectorySeparatorChar);
+                typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<TextBox>(form, "uiInputText"), new object[] { new KeyEventArgs(Keys.F6) });
+            });
 
-            Assert.Equal(new[] { "Bad.pde", "Good.pde" }, File.ReadAllLines(Path.Combine(folder, "all.txt")).OrderBy(n => n));
-            Assert.Equal(new[] { "Bad.pde" }, File.ReadAllLines(Path.Combine(folder, "notworking.txt")));
+            Assert.Equal(new[] { "Bad.pde", "Good.pde" }, File.ReadAllLines(Path.Combine(working, "all.txt")).OrderBy(n => n));
+            Assert.Equal(new[] { "Bad.pde" }, File.ReadAllLines(Path.Combine(working, "notworking.txt")));
         }
     }
 }
