@@ -18,13 +18,15 @@ namespace DotNetProcessing.Tests
     {
         public static readonly string AppPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
+        static readonly FieldInfo AppPathField = typeof(MainForm).GetField("apppath", BindingFlags.NonPublic | BindingFlags.Instance);
+
         /// <summary>
         /// The form, shown, as the program starts from its output folder: here the tests' own.
         /// </summary>
         static MainForm Open()
         {
             MainForm form = new MainForm();
-            typeof(MainForm).GetField("apppath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, AppPath);
+            AppPathField.SetValue(form, AppPath);
             form.Show();
             return form;
         }
@@ -191,7 +193,7 @@ namespace DotNetProcessing.Tests
             InFolder(working, form =>
             {
                 // The program's folder is folder, the working folder another.
-                typeof(MainForm).GetField("apppath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, folder + Path.DirectorySeparatorChar);
+                AppPathField.SetValue(form, folder + Path.DirectorySeparatorChar);
                 typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<TextBox>(form, "uiInputText"), new object[] { new KeyEventArgs(Keys.F6) });
             });
 
