@@ -1,16 +1,8 @@
 using System;
-using System.Drawing;
 using System.Collections;
 using System.Windows.Forms;
 using System.IO;
 using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
-using System.Runtime.InteropServices.Expando;
-
-using System.CodeDom;
-using System.CodeDom.Compiler;
-using Microsoft.CSharp;
-using Microsoft.VisualBasic;
 
 using DotNetProcessing.Common;
 using DotNetProcessing.Parsing;
@@ -29,7 +21,6 @@ namespace DotNetProcessing.Environment
         bool JSharpPresent = false;
         bool fileChanged = false;
 
-        string name;
         
         string fileName = "";
         string nameExport = "";
