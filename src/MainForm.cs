@@ -31,13 +31,13 @@ namespace DotNetProcessing.Environment
         private System.Windows.Forms.Panel uiBottomPanel;
         private System.Windows.Forms.TextBox uiOutputText;
         private System.Windows.Forms.MainMenu uiMainMenu;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
+        private System.Windows.Forms.MenuItem uiFileMenuItem;
+        private System.Windows.Forms.MenuItem uiSketchMenuItem;
         private System.Windows.Forms.MenuItem uiBuildRunMenuItem;
         private System.Windows.Forms.MenuItem uiBuildMenuItem;
         private System.Windows.Forms.MenuItem uiRunMenuItem;
-        private System.Windows.Forms.Panel panel2;
-        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel uiToolPanel;
+        private System.Windows.Forms.Panel uiEditorPanel;
         private System.Windows.Forms.TextBox uiInputText;
         private System.Windows.Forms.ToolBar uiToolBar;
         private System.Windows.Forms.MenuItem uiExportMenuItem;
@@ -93,9 +93,9 @@ namespace DotNetProcessing.Environment
         private void InitializeComponent()
         {
             this.uiTopPanel = new System.Windows.Forms.Panel();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.uiEditorPanel = new System.Windows.Forms.Panel();
             this.uiInputText = new System.Windows.Forms.TextBox();
-            this.panel2 = new System.Windows.Forms.Panel();
+            this.uiToolPanel = new System.Windows.Forms.Panel();
             this.uiRunButton = new System.Windows.Forms.Button();
             this.uiBuildButton = new System.Windows.Forms.Button();
             this.uiBuildRunButton = new System.Windows.Forms.Button();
@@ -106,7 +106,7 @@ namespace DotNetProcessing.Environment
             this.uiBottomPanel = new System.Windows.Forms.Panel();
             this.uiOutputText = new System.Windows.Forms.TextBox();
             this.uiMainMenu = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.uiFileMenuItem = new System.Windows.Forms.MenuItem();
             this.uiNewMenuItem = new System.Windows.Forms.MenuItem();
             this.uiOpenMenuItem = new System.Windows.Forms.MenuItem();
             this.uiSaveMenuItem = new System.Windows.Forms.MenuItem();
@@ -116,7 +116,7 @@ namespace DotNetProcessing.Environment
             this.uiWebMenuItem = new System.Windows.Forms.MenuItem();
             this.uiControlMenuItem = new System.Windows.Forms.MenuItem();
             this.uiExamplesMenuItem = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.uiSketchMenuItem = new System.Windows.Forms.MenuItem();
             this.uiBuildRunMenuItem = new System.Windows.Forms.MenuItem();
             this.uiBuildMenuItem = new System.Windows.Forms.MenuItem();
             this.uiRunMenuItem = new System.Windows.Forms.MenuItem();
@@ -124,8 +124,8 @@ namespace DotNetProcessing.Environment
             this.uiOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.uiSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
             this.uiTopPanel.SuspendLayout();
-            this.panel1.SuspendLayout();
-            this.panel2.SuspendLayout();
+            this.uiEditorPanel.SuspendLayout();
+            this.uiToolPanel.SuspendLayout();
             this.uiBottomPanel.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -134,21 +134,21 @@ namespace DotNetProcessing.Environment
             this.uiTopPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
                 | System.Windows.Forms.AnchorStyles.Left) 
                 | System.Windows.Forms.AnchorStyles.Right)));
-            this.uiTopPanel.Controls.Add(this.panel1);
-            this.uiTopPanel.Controls.Add(this.panel2);
+            this.uiTopPanel.Controls.Add(this.uiEditorPanel);
+            this.uiTopPanel.Controls.Add(this.uiToolPanel);
             this.uiTopPanel.Location = new System.Drawing.Point(0, 0);
             this.uiTopPanel.Name = "uiTopPanel";
             this.uiTopPanel.Size = new System.Drawing.Size(792, 467);
             this.uiTopPanel.TabIndex = 10;
             // 
-            // panel1
+            // uiEditorPanel
             // 
-            this.panel1.Controls.Add(this.uiInputText);
-            this.panel1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.panel1.Location = new System.Drawing.Point(0, 24);
-            this.panel1.Name = "panel1";
-            this.panel1.Size = new System.Drawing.Size(792, 443);
-            this.panel1.TabIndex = 4;
+            this.uiEditorPanel.Controls.Add(this.uiInputText);
+            this.uiEditorPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.uiEditorPanel.Location = new System.Drawing.Point(0, 24);
+            this.uiEditorPanel.Name = "uiEditorPanel";
+            this.uiEditorPanel.Size = new System.Drawing.Size(792, 443);
+            this.uiEditorPanel.TabIndex = 4;
             // 
             // uiInputText
             // 
@@ -167,20 +167,20 @@ namespace DotNetProcessing.Environment
             this.uiInputText.TextChanged += new System.EventHandler(this.uiInputText_TextChanged);
             this.uiInputText.KeyUp += new System.Windows.Forms.KeyEventHandler(this.uiInputText_KeyUp);
             // 
-            // panel2
+            // uiToolPanel
             // 
-            this.panel2.Controls.Add(this.uiRunButton);
-            this.panel2.Controls.Add(this.uiBuildButton);
-            this.panel2.Controls.Add(this.uiBuildRunButton);
-            this.panel2.Controls.Add(this.uiSyntaxLabel);
-            this.panel2.Controls.Add(this.uiJSharpAlertLabel);
-            this.panel2.Controls.Add(this.uiSyntaxComboBox);
-            this.panel2.Controls.Add(this.uiToolBar);
-            this.panel2.Dock = System.Windows.Forms.DockStyle.Top;
-            this.panel2.Location = new System.Drawing.Point(0, 0);
-            this.panel2.Name = "panel2";
-            this.panel2.Size = new System.Drawing.Size(792, 24);
-            this.panel2.TabIndex = 3;
+            this.uiToolPanel.Controls.Add(this.uiRunButton);
+            this.uiToolPanel.Controls.Add(this.uiBuildButton);
+            this.uiToolPanel.Controls.Add(this.uiBuildRunButton);
+            this.uiToolPanel.Controls.Add(this.uiSyntaxLabel);
+            this.uiToolPanel.Controls.Add(this.uiJSharpAlertLabel);
+            this.uiToolPanel.Controls.Add(this.uiSyntaxComboBox);
+            this.uiToolPanel.Controls.Add(this.uiToolBar);
+            this.uiToolPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.uiToolPanel.Location = new System.Drawing.Point(0, 0);
+            this.uiToolPanel.Name = "uiToolPanel";
+            this.uiToolPanel.Size = new System.Drawing.Size(792, 24);
+            this.uiToolPanel.TabIndex = 3;
             // 
             // uiRunButton
             // 
@@ -282,20 +282,20 @@ namespace DotNetProcessing.Environment
             // uiMainMenu
             // 
             this.uiMainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                                                                                        this.menuItem1,
-                                                                                        this.menuItem2});
+                                                                                        this.uiFileMenuItem,
+                                                                                        this.uiSketchMenuItem});
             // 
-            // menuItem1
+            // uiFileMenuItem
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.uiFileMenuItem.Index = 0;
+            this.uiFileMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
                                                                                        this.uiNewMenuItem,
                                                                                        this.uiOpenMenuItem,
                                                                                        this.uiSaveMenuItem,
                                                                                        this.uiSaveAsMenuItem,
                                                                                        this.uiExportMenuItem,
                                                                                        this.uiExamplesMenuItem});
-            this.menuItem1.Text = "File";
+            this.uiFileMenuItem.Text = "File";
             // 
             // uiNewMenuItem
             // 
@@ -353,14 +353,14 @@ namespace DotNetProcessing.Environment
             this.uiExamplesMenuItem.Index = 5;
             this.uiExamplesMenuItem.Text = "Examples";
             // 
-            // menuItem2
+            // uiSketchMenuItem
             // 
-            this.menuItem2.Index = 1;
-            this.menuItem2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.uiSketchMenuItem.Index = 1;
+            this.uiSketchMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
                                                                                       this.uiBuildRunMenuItem,
                                                                                       this.uiBuildMenuItem,
                                                                                       this.uiRunMenuItem});
-            this.menuItem2.Text = "Sketch";
+            this.uiSketchMenuItem.Text = "Sketch";
             // 
             // uiBuildRunMenuItem
             // 
@@ -401,8 +401,8 @@ namespace DotNetProcessing.Environment
             this.Closing += new System.ComponentModel.CancelEventHandler(this.MainForm_Closing);
             this.Load += new System.EventHandler(this.MainForm_Load);
             this.uiTopPanel.ResumeLayout(false);
-            this.panel1.ResumeLayout(false);
-            this.panel2.ResumeLayout(false);
+            this.uiEditorPanel.ResumeLayout(false);
+            this.uiToolPanel.ResumeLayout(false);
             this.uiBottomPanel.ResumeLayout(false);
             this.ResumeLayout(false);
 
@@ -677,7 +677,7 @@ namespace DotNetProcessing.Environment
             foreach (DirectoryInfo di in subDirectories)
                 a.Add(di);
             //We need to create our own IComparer for sorting
-            IComparer myComparer = new mySorterClass();
+            IComparer myComparer = new DirectoryNameComparer();
             //This does the actual sorting
             a.Sort(myComparer);
 
@@ -696,7 +696,7 @@ namespace DotNetProcessing.Environment
             foreach (FileInfo di in files)
                 a.Add(di);
             //We need to create our own IComparer for sorting
-            IComparer myComparer = new mySorterFilesClass();
+            IComparer myComparer = new FileNameComparer();
             //This does the actual sorting
             a.Sort(myComparer);
 
@@ -708,7 +708,7 @@ namespace DotNetProcessing.Environment
 
 
         //Here is our Sorting class
-        public class mySorterClass : IComparer
+        public class DirectoryNameComparer : IComparer
         {
             /// <summary>
             /// String.Compare uses the current culture, so the order can vary with the system
@@ -722,7 +722,7 @@ namespace DotNetProcessing.Environment
 
         }
 
-        public class mySorterFilesClass : IComparer
+        public class FileNameComparer : IComparer
         {
             int IComparer.Compare(Object x, Object y)
             {
