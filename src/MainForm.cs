@@ -15,9 +15,9 @@ namespace DotNetProcessing.Environment
         private Parsing.Parser p;
         private string folder;
 
-        Hashtable h = new Hashtable();
+        Hashtable examplePaths = new Hashtable();
 
-        DirectoryInfo thisOne;
+        DirectoryInfo examplesFolder;
         bool JSharpPresent = false;
         bool fileChanged = false;
 
@@ -572,8 +572,8 @@ namespace DotNetProcessing.Environment
             SetJavaSyntax();
 
             this.uiOpenFileDialog.InitialDirectory = apppath+"examples";
-            thisOne = new DirectoryInfo(apppath+"examples");
-            RecursiveDump(thisOne, this.uiExamplesMenuItem);
+            examplesFolder = new DirectoryInfo(apppath+"examples");
+            RecursiveDump(examplesFolder, this.uiExamplesMenuItem);
 
             
         }
@@ -594,10 +594,10 @@ namespace DotNetProcessing.Environment
 
 
             // MenuItem.ToString() ends with "Text: " and the item's caption, so the caption is
-            // captured from there and used as the key into h built by RecursiveDump.
+            // captured from there and used as the key into examplePaths built by RecursiveDump.
             Regex r = new Regex(@"Text: (?<filename>.*)", RegexOptions.IgnoreCase);
             string filename = r.Match(sender.ToString()).Groups["filename"].Value;
-            string fn = (string)h[filename];
+            string fn = (string)examplePaths[filename];
 
             StreamReader sr = File.OpenText(fn);
             this.uiInputText.Text = sr.ReadToEnd();
@@ -624,8 +624,8 @@ namespace DotNetProcessing.Environment
         private void RecursiveDump(DirectoryInfo theDir, MenuItem mi)
         {
             FileInfo[] theFiles = theDir.GetFiles("*.pde");
-            string iii; 
-            bool loop;
+            string suffix; 
+            bool added;
 
 
 
@@ -649,18 +649,18 @@ namespace DotNetProcessing.Environment
             // path again.
             for (int i = 0; i < theFiles.Length; i++)
             {
-                loop = false;
-                iii = "";
-                while (!loop)
+                added = false;
+                suffix = "";
+                while (!added)
                 {
-                    loop = true;
+                    added = true;
                     try 
                     {
-                        h.Add(theFiles[i].Name + iii, theDir.FullName + Path.DirectorySeparatorChar + theFiles[i].Name); 
-                        MenuItem m2 = new MenuItem(theFiles[i].Name + iii, new EventHandler(this.example_Click));
+                        examplePaths.Add(theFiles[i].Name + suffix, theDir.FullName + Path.DirectorySeparatorChar + theFiles[i].Name); 
+                        MenuItem m2 = new MenuItem(theFiles[i].Name + suffix, new EventHandler(this.example_Click));
                         mi.MenuItems.Add(m2);
                     }
-                    catch {iii = iii + "b";loop=false;}
+                    catch {suffix = suffix + "b";added=false;}
                 }
             }
 
@@ -821,27 +821,27 @@ namespace DotNetProcessing.Environment
         /// </summary>
         private void CheckExamples()
         {
-            sw1 = new StreamWriter("notworking.txt");
-            sw2 = new StreamWriter("all.txt");
-            thisOne = new DirectoryInfo(apppath + "examples" + Path.DirectorySeparatorChar + "all");
-            RecursiveDump2(thisOne);
-            sw1.Close();
-            sw2.Close();
+            notWorkingWriter = new StreamWriter("notworking.txt");
+            allWriter = new StreamWriter("all.txt");
+            examplesFolder = new DirectoryInfo(apppath + "examples" + Path.DirectorySeparatorChar + "all");
+            RecursiveCheck(examplesFolder);
+            notWorkingWriter.Close();
+            allWriter.Close();
             this.uiOutputText.Text = "";
         }
 
-        StreamWriter sw1;
-        StreamWriter sw2;
+        StreamWriter notWorkingWriter;
+        StreamWriter allWriter;
         StreamReader sr;
         string s;
-        private void RecursiveDump2(DirectoryInfo theDir)
+        private void RecursiveCheck(DirectoryInfo theDir)
         {
             DirectoryInfo[] subDirectories = theDir.GetDirectories();
 
             for (int i = 0; i < subDirectories.Length; i++)
             {
                 if ((subDirectories[i].Attributes & FileAttributes.Hidden) == FileAttributes.Hidden) continue;
-                RecursiveDump2(subDirectories[i]);
+                RecursiveCheck(subDirectories[i]);
             }
 
             foreach (FileInfo theFile in theDir.GetFiles("*.pde"))
@@ -855,7 +855,7 @@ namespace DotNetProcessing.Environment
                 Application.DoEvents();
                 p = new Parsing.Parser(s, syntax[this.uiSyntaxComboBox.SelectedIndex], "");
                 p.apppath = apppath;
-                sw2.WriteLine(theFile.Name);
+                allWriter.WriteLine(theFile.Name);
                 try
                 {
                     p.Parse();
@@ -863,7 +863,7 @@ namespace DotNetProcessing.Environment
                 catch (DNPParseException ex)
                 {
                     this.uiOutputText.Text = ex.Message;
-                    sw1.WriteLine(theFile.Name);
+                    notWorkingWriter.WriteLine(theFile.Name);
                 }
 
             }
