@@ -419,7 +419,7 @@ namespace DotNetProcessing.Environment
         #region Build and Run
         private void BuildRun()
         {
-            if (Build() == true) Run();
+            if (Build()) Run();
         }
 
         private bool Build()
