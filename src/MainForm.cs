@@ -36,8 +36,8 @@ namespace DotNetProcessing.Environment
         private System.Windows.Forms.MenuItem uiBuildRunMenuItem;
         private System.Windows.Forms.MenuItem uiBuildMenuItem;
         private System.Windows.Forms.MenuItem uiRunMenuItem;
-        private System.Windows.Forms.Panel uiToolPanel;
-        private System.Windows.Forms.Panel uiEditorPanel;
+        private System.Windows.Forms.Panel panel2;
+        private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.TextBox uiInputText;
         private System.Windows.Forms.ToolBar uiToolBar;
         private System.Windows.Forms.MenuItem uiExportMenuItem;
@@ -93,9 +93,9 @@ namespace DotNetProcessing.Environment
         private void InitializeComponent()
         {
             this.uiTopPanel = new System.Windows.Forms.Panel();
-            this.uiEditorPanel = new System.Windows.Forms.Panel();
+            this.panel1 = new System.Windows.Forms.Panel();
             this.uiInputText = new System.Windows.Forms.TextBox();
-            this.uiToolPanel = new System.Windows.Forms.Panel();
+            this.panel2 = new System.Windows.Forms.Panel();
             this.uiRunButton = new System.Windows.Forms.Button();
             this.uiBuildButton = new System.Windows.Forms.Button();
             this.uiBuildRunButton = new System.Windows.Forms.Button();
@@ -124,8 +124,8 @@ namespace DotNetProcessing.Environment
             this.uiOpenFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.uiSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
             this.uiTopPanel.SuspendLayout();
-            this.uiEditorPanel.SuspendLayout();
-            this.uiToolPanel.SuspendLayout();
+            this.panel1.SuspendLayout();
+            this.panel2.SuspendLayout();
             this.uiBottomPanel.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -134,21 +134,21 @@ namespace DotNetProcessing.Environment
             this.uiTopPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
                 | System.Windows.Forms.AnchorStyles.Left) 
                 | System.Windows.Forms.AnchorStyles.Right)));
-            this.uiTopPanel.Controls.Add(this.uiEditorPanel);
-            this.uiTopPanel.Controls.Add(this.uiToolPanel);
+            this.uiTopPanel.Controls.Add(this.panel1);
+            this.uiTopPanel.Controls.Add(this.panel2);
             this.uiTopPanel.Location = new System.Drawing.Point(0, 0);
             this.uiTopPanel.Name = "uiTopPanel";
             this.uiTopPanel.Size = new System.Drawing.Size(792, 467);
             this.uiTopPanel.TabIndex = 10;
             // 
-            // uiEditorPanel
+            // panel1
             // 
-            this.uiEditorPanel.Controls.Add(this.uiInputText);
-            this.uiEditorPanel.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.uiEditorPanel.Location = new System.Drawing.Point(0, 24);
-            this.uiEditorPanel.Name = "uiEditorPanel";
-            this.uiEditorPanel.Size = new System.Drawing.Size(792, 443);
-            this.uiEditorPanel.TabIndex = 4;
+            this.panel1.Controls.Add(this.uiInputText);
+            this.panel1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.panel1.Location = new System.Drawing.Point(0, 24);
+            this.panel1.Name = "panel1";
+            this.panel1.Size = new System.Drawing.Size(792, 443);
+            this.panel1.TabIndex = 4;
             // 
             // uiInputText
             // 
@@ -167,20 +167,20 @@ namespace DotNetProcessing.Environment
             this.uiInputText.TextChanged += new System.EventHandler(this.uiInputText_TextChanged);
             this.uiInputText.KeyUp += new System.Windows.Forms.KeyEventHandler(this.uiInputText_KeyUp);
             // 
-            // uiToolPanel
+            // panel2
             // 
-            this.uiToolPanel.Controls.Add(this.uiRunButton);
-            this.uiToolPanel.Controls.Add(this.uiBuildButton);
-            this.uiToolPanel.Controls.Add(this.uiBuildRunButton);
-            this.uiToolPanel.Controls.Add(this.uiSyntaxLabel);
-            this.uiToolPanel.Controls.Add(this.uiJSharpAlertLabel);
-            this.uiToolPanel.Controls.Add(this.uiSyntaxComboBox);
-            this.uiToolPanel.Controls.Add(this.uiToolBar);
-            this.uiToolPanel.Dock = System.Windows.Forms.DockStyle.Top;
-            this.uiToolPanel.Location = new System.Drawing.Point(0, 0);
-            this.uiToolPanel.Name = "uiToolPanel";
-            this.uiToolPanel.Size = new System.Drawing.Size(792, 24);
-            this.uiToolPanel.TabIndex = 3;
+            this.panel2.Controls.Add(this.uiRunButton);
+            this.panel2.Controls.Add(this.uiBuildButton);
+            this.panel2.Controls.Add(this.uiBuildRunButton);
+            this.panel2.Controls.Add(this.uiSyntaxLabel);
+            this.panel2.Controls.Add(this.uiJSharpAlertLabel);
+            this.panel2.Controls.Add(this.uiSyntaxComboBox);
+            this.panel2.Controls.Add(this.uiToolBar);
+            this.panel2.Dock = System.Windows.Forms.DockStyle.Top;
+            this.panel2.Location = new System.Drawing.Point(0, 0);
+            this.panel2.Name = "panel2";
+            this.panel2.Size = new System.Drawing.Size(792, 24);
+            this.panel2.TabIndex = 3;
             // 
             // uiRunButton
             // 
@@ -401,8 +401,8 @@ namespace DotNetProcessing.Environment
             this.Closing += new System.ComponentModel.CancelEventHandler(this.MainForm_Closing);
             this.Load += new System.EventHandler(this.MainForm_Load);
             this.uiTopPanel.ResumeLayout(false);
-            this.uiEditorPanel.ResumeLayout(false);
-            this.uiToolPanel.ResumeLayout(false);
+            this.panel1.ResumeLayout(false);
+            this.panel2.ResumeLayout(false);
             this.uiBottomPanel.ResumeLayout(false);
             this.ResumeLayout(false);
 
