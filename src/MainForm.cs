@@ -20,7 +20,6 @@ namespace DotNetProcessing.Environment
         DirectoryInfo examplesFolder;
         bool JSharpPresent = false;
         bool fileChanged = false;
-
         
         string fileName = "";
         string nameExport = "";
